@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using System;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using Boo.Lang;
 

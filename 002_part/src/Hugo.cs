@@ -386,7 +386,7 @@ public class Hugo : MonoBehaviour
 	/// </summary>
 	public void sign(string text, int maxTime)
 	{
-		signQueue.Enqueue( new SignItem(text, maxTime) );
+		signQueue.Enqueue( new SignItem(text, (float)maxTime) );
 		this.getTextAnimationsCodes( text );
 	}
 

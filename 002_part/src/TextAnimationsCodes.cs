@@ -59,8 +59,8 @@ public class SignItem
     }
 
     /// <summary>
-    /// An int argument picks this overload rather than the float one, because of C# overload
-    /// resolution.
+    /// An int argument picks this overload rather than the float one, so a max time is passed as a
+    /// float.
     /// </summary>
     public SignItem(string text, int waitMs)
     {
