@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 public static class Program
 {
-	public static string[] parts = { "BRACOS", "CABECA", "CABELO", "CALCA", "CAMISA_MCURTA", "CAMISA_MLONGA", "CAMISA_MLONGA_SGRAVATA", "CHAPEU_NATAL", "CHAPEU_PALHA", "CINTO", "SAPATO" };
+	private static string[] parts = { "BRACOS", "CABECA", "CABELO", "CALCA", "CAMISA_MCURTA", "CAMISA_MLONGA", "CAMISA_MLONGA_SGRAVATA", "CHAPEU_NATAL", "CHAPEU_PALHA", "CINTO", "SAPATO" };
 
 	public static void Main(string[] args)
 	{
@@ -26,6 +26,8 @@ public static class Program
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		while (!commands.IsCompleted)
 		{
+			PlayerLoop.frame((float)clock.Elapsed.TotalSeconds);
+			clock.Restart();
 			try
 			{
 				if (commands.TryTake(out var command, 16))
@@ -35,8 +37,6 @@ public static class Program
 			{
 				Debug.LogError((e.InnerException ?? e).Message);
 			}
-			PlayerLoop.frame((float)clock.Elapsed.TotalSeconds);
-			clock.Restart();
 		}
 	}
 

@@ -125,11 +125,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class YieldInstruction
-	{
-	}
-
-	public class WaitForSeconds : YieldInstruction
+	public class WaitForSeconds
 	{
 		internal float until;
 
@@ -139,7 +135,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Coroutine : YieldInstruction
+	public class Coroutine
 	{
 		private Stack<IEnumerator> routines = new Stack<IEnumerator>();
 		private object waitFor;
@@ -184,8 +180,7 @@ namespace UnityEngine
 		// behaviour's first Update, then coroutines and animations step; the frame's input is dropped.
 		public static void frame(float seconds)
 		{
-			Time.deltaTime = seconds * Time.timeScale;
-			Time.time += Time.deltaTime;
+			Time.time += seconds * Time.timeScale;
 
 			var components = GameObject.all.SelectMany(g => g.components).ToArray();
 			foreach (var behaviour in components.OfType<MonoBehaviour>().Where(b => b.enabled && !b.started).ToArray())
@@ -226,7 +221,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float time;
-		public static float deltaTime;
 		public static float timeScale = 1;
 	}
 
