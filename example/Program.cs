@@ -94,7 +94,7 @@ public static class Program
 				Input.axes["Mouse ScrollWheel"] = value();
 				break;
 			case "pinch":
-				Touch finger(float side) => new Touch { phase = TouchPhase.Began, position = new Vector2(side * (50 + value() / 2), 0), deltaPosition = new Vector2(side * value() / 2, 0), deltaTime = 0.01f };
+				Touch finger(float side) => new Touch { phase = TouchPhase.Moved, position = new Vector2(side * (50 + value() / 2), 0), deltaPosition = new Vector2(side * value() / 2, 0), deltaTime = 0.01f };
 				Input.touches = new[] { finger(-1), finger(1) };
 				break;
 			case "drag":

@@ -97,6 +97,12 @@ public class JobsTests
 		Assert.Equal("PELE_DEFAULT", part("CABECA").material.mainTexture.name);
 		Assert.Equal("CAMISA_LONGA_DEFAULT", part("CAMISA_MLONGA").material.mainTexture.name);
 		Assert.False(part("CHAPEU_NATAL").enabled);
+
+		// An error answer's body is neither applied nor kept for the day.
+		avatar = Program.buildScene(address);
+		hugo.customURL = address + "/missing.json";
+		run(() => events.Count(e => e == "ready") == 2);
+		Assert.Equal("", PlayerPrefs.GetString("custom-" + DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day));
 	}
 
 	[Fact]
@@ -241,19 +247,26 @@ public class JobsTests
 	public void stopRestsTheAvatarAndEmptiesTheQueue()
 	{
 		start();
-		Program.run("Hugo signFromJson {\"text\":\"a\",\"animationsCodes\":\"@a\"}");
+		// A sign waiting for its translation is not played after the stop.
+		Program.run("Hugo sign tudo");
+		PlayerLoop.frame(0.05f);
+		Program.run("Hugo stopAnimations");
+
+		Program.run("Hugo signFromJson {\"text\":\"ac\",\"animationsCodes\":\"@a$@c\"}");
 		Program.run("Hugo signFromJson {\"text\":\"b\",\"animationsCodes\":\"@b\"}");
 		run(() => clips.Contains("@a"));
 		Program.run("Hugo stopAnimations");
 		Assert.Equal("", Subtitle.uiText.text);
 		Assert.Equal("repouso", clips.Last());
 		Assert.Equal("signStoped", events.Last());
-		played();
-		Assert.DoesNotContain("@b", clips);
+		var rest = Time.time + 8;
+		run(() => Time.time > rest);
+		Assert.Equal(new[] { "repouso", "repouso", "repouso", "@a", "repouso" }, clips);
+		Assert.DoesNotContain("signEnded", events);
 
 		Program.run("tap");
 		PlayerLoop.frame(0.05f);
-		Assert.Equal(2, events.Count(e => e == "signStoped"));
+		Assert.Equal(4, events.Count(e => e == "signStoped"));
 	}
 
 	[Fact]

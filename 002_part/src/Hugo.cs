@@ -27,10 +27,11 @@ public class Hugo : MonoBehaviour
 	private Dictionary<string, TextAnimationsCodes> textsAnimationsCodes = new Dictionary<string, TextAnimationsCodes>();
 	private Queue<SignItem> signQueue = new Queue<SignItem>();
 	private SignItem lastSignItem;
+	private bool stopped;
 
 	/// <summary>
 	/// Runs before the inspector values are applied, so currentTimeScale holds the field
-	/// initializer value, 1, not an edited normalTimeScale.
+	/// initializer value, 1, until Start sets it to an edited normalTimeScale.
 	/// </summary>
 	public Hugo()
 	{
@@ -154,6 +155,7 @@ public class Hugo : MonoBehaviour
 			{
 				var signItem = signQueue.Dequeue();
 				lastSignItem = signItem;
+				stopped = false;
 				
 				if (String.IsNullOrEmpty(signItem.animationsCodes))
 				{
@@ -217,6 +219,7 @@ public class Hugo : MonoBehaviour
 
 		foreach (string animationCode in clips)
 		{
+			if (stopped) yield break;
 			var animationsName = htAnim.getAnimationsName( animationCode, false );
 			var clipsLength = getTotalClipsLength( animationsName );
 			if (PluginsExternos.isAndroid() == 2)
@@ -246,6 +249,7 @@ public class Hugo : MonoBehaviour
 				clip = animationState.clip;
 				anim.CrossFadeQueued(animationName, fadeLength);
 				yield return new WaitForSeconds(clip.length * 0.5f);
+				if (stopped) yield break;
 
 				animationState = null;
 				clip = null;
@@ -295,7 +299,7 @@ public class Hugo : MonoBehaviour
 
 		htAnim = new HTAnimationFile(hugo);
 
-		Time.timeScale = normalTimeScale;
+		Time.timeScale = currentTimeScale = normalTimeScale;
 		
 		// Loop idle
 		anim.CrossFadeQueued("repouso");
@@ -315,13 +319,14 @@ public class Hugo : MonoBehaviour
 		{
 			var request = new WWW(customURL);
 			yield return request;
+			var text = String.IsNullOrEmpty (request.error) ? request.text : String.Empty;
 
-			PlayerPrefs.SetString(key, request.text);
+			PlayerPrefs.SetString(key, text);
 			PlayerPrefs.Save();
 
-			// An empty response is stored as is, so the next start that day downloads again, but
-			// "{}" is parsed now so customize gets valid JSON.
-			currentCustom = String.IsNullOrEmpty (request.text) ? "{}" : request.text;
+			// An empty or failed response is stored empty, so the next start that day downloads
+			// again, but "{}" is parsed now so customize gets valid JSON.
+			currentCustom = String.IsNullOrEmpty (text) ? "{}" : text;
 		}
 
 		Debug.Log ("Remote customize " + currentCustom);
@@ -424,6 +429,7 @@ public class Hugo : MonoBehaviour
 		anim.CrossFadeQueued("repouso", fadeLength, QueueMode.PlayNow);
 		HugoUtil.dispatchEvent("signStoped");
 		signQueue.Clear();
+		stopped = true;
 	}
 
 	public IEnumerator customize(string text)

@@ -38,8 +38,8 @@ public class PinchCamera : MonoBehaviour
 	{
 		if(Input.touchCount == 2)
 		{
-			// Both touches must begin in the same frame for a pinch to be considered.
-			if(Input.GetTouch(0).phase == TouchPhase.Began && Input.GetTouch(1).phase == TouchPhase.Began)
+			// Both touches must move in the same frame for a pinch to be considered.
+			if(Input.GetTouch(0).phase == TouchPhase.Moved && Input.GetTouch(1).phase == TouchPhase.Moved)
 			{		
 				curDist = Input.GetTouch(0).position - Input.GetTouch(1).position;
 				prevDist = (Input.GetTouch(0).position - Input.GetTouch(0).deltaPosition) - (Input.GetTouch(1).position - Input.GetTouch(1).deltaPosition);

@@ -1,6 +1,6 @@
 // Stand-in for the translation and customization server, on 127.0.0.1 at the port given. A POST
 // translates the form's q: a code a word, lower-cased, punctuation dropped, joined by "$". A GET
-// serves the file at that path from the folder given; a missing file answers 404.
+// serves the file at that path from the folder given; a missing file answers 404 with a short text.
 using System;
 using System.IO;
 using System.Linq;
@@ -50,7 +50,10 @@ public class Server
 				if (File.Exists(file))
 					answer = File.ReadAllBytes(file);
 				else
+				{
 					context.Response.StatusCode = 404;
+					answer = Encoding.UTF8.GetBytes("Not found");
+				}
 			}
 
 			context.Response.OutputStream.Write(answer);

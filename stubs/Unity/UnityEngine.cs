@@ -276,6 +276,7 @@ namespace UnityEngine
 	public enum TouchPhase
 	{
 		Began,
+		Moved,
 		Ended
 	}
 
