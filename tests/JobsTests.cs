@@ -259,8 +259,7 @@ public class JobsTests
 		Assert.Equal("", Subtitle.uiText.text);
 		Assert.Equal("repouso", clips.Last());
 		Assert.Equal("signStoped", events.Last());
-		var rest = Time.time + 8;
-		run(() => Time.time > rest);
+		played(0);
 		Assert.Equal(new[] { "repouso", "repouso", "repouso", "@a", "repouso" }, clips);
 		Assert.DoesNotContain("signEnded", events);
 
