@@ -83,15 +83,15 @@ public class Hugo : MonoBehaviour
 			if (translateQueue.Count > 0)
 			{
 				var translateText = translateQueue.Dequeue();
-				var ay = getTextAnimationsCodes(translateText);
+				var textAnimationsCodes = getTextAnimationsCodes(translateText);
 				// Texts that already have codes are skipped; the fields are reset so the sign
 				// queue waits on the fresh result.
-				if ( String.IsNullOrEmpty(ay.animationsCodes) )
+				if ( String.IsNullOrEmpty(textAnimationsCodes.animationsCodes) )
 				{
-					ay.translateError = null;
-					ay.animationsCodes = null;
+					textAnimationsCodes.translateError = null;
+					textAnimationsCodes.animationsCodes = null;
 
-					yield return HugoUtil.getAnimationsCodes (translateServerURL, token, userUID, subType, translateText, new TranslateCallback(ay));
+					yield return HugoUtil.getAnimationsCodes (translateServerURL, token, userUID, subType, translateText, new TranslateCallback(textAnimationsCodes));
 				}
 			}
 
@@ -487,11 +487,11 @@ public class Hugo : MonoBehaviour
 	[System.Serializable]
 	private class TranslateCallback : ICallable
 	{
-		private TextAnimationsCodes ay;
+		private TextAnimationsCodes textAnimationsCodes;
 
-		public TranslateCallback(TextAnimationsCodes ay)
+		public TranslateCallback(TextAnimationsCodes textAnimationsCodes)
 		{
-			this.ay = ay;
+			this.textAnimationsCodes = textAnimationsCodes;
 		}
 
 		/// <summary>
@@ -504,11 +504,11 @@ public class Hugo : MonoBehaviour
 			object animationsCodes = args[1];
 			object isDone = args[2];
 
-			ay.isDone = (bool)isDone;
+			textAnimationsCodes.isDone = (bool)isDone;
 			if ( error == null )
-				ay.animationsCodes = (string)animationsCodes;
+				textAnimationsCodes.animationsCodes = (string)animationsCodes;
 			else
-				ay.translateError = error.ToString();
+				textAnimationsCodes.translateError = error.ToString();
 
 			return null;
 		}

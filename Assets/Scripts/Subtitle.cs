@@ -27,8 +27,8 @@ public class Subtitle : MonoBehaviour
 		// shortens the subtitle to match.
 		if (time > 0)
 		{
-			float timeScale = time / Time.timeScale;
-			var seconds = (float)startAt.AddSeconds(timeScale).Subtract(DateTime.Now).TotalSeconds;
+			float duration = time / Time.timeScale;
+			var seconds = (float)startAt.AddSeconds(duration).Subtract(DateTime.Now).TotalSeconds;
 			
 			if (seconds <= 0)
 			{
@@ -39,7 +39,7 @@ public class Subtitle : MonoBehaviour
 			{
 				// dist goes 0 to 1 over the duration, sliding the text from the right edge until
 				// it has fully passed the left edge.
-				var dist = 1 - (seconds / timeScale);
+				var dist = 1 - (seconds / duration);
 				trans.localPosition = new Vector3( getLocalPositionX((int)(canvasWidthReference - (scroll * dist))), trans.localPosition.y, trans.localPosition.z);
 			}
 		}
