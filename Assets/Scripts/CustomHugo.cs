@@ -159,7 +159,7 @@ public class CustomHugo
             {
                 gameObj = (GameObject)gameObjects[gameObjectAttr];
                 
-                var skinnedMeshRenderer = (SkinnedMeshRenderer) gameObj.GetComponent(typeof(SkinnedMeshRenderer));
+                var skinnedMeshRenderer = gameObj.GetComponent<SkinnedMeshRenderer>();
                 skinnedMeshRenderer.enabled = attrValue != null && attrValue.Length > 0;
             }
 

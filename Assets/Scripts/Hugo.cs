@@ -235,24 +235,17 @@ public class Hugo : MonoBehaviour
 				Subtitle.now(signItem.text, subtitleTime);
 			}
 
-			AnimationState animationState;
-			AnimationClip clip;
-
 			foreach (string animationName in animationsName)
 			{
-				animationState = anim[animationName];
+				var animationState = anim[animationName];
 
 				// A missing clip ends this code's clip list; the remaining codes still play.
 				if (animationState == null)
 					break;
 
-				clip = animationState.clip;
 				anim.CrossFadeQueued(animationName, fadeLength);
-				yield return new WaitForSeconds(clip.length * 0.5f);
+				yield return new WaitForSeconds(animationState.clip.length * 0.5f);
 				if (stopped) yield break;
-
-				animationState = null;
-				clip = null;
 			}
 		}
 
