@@ -46,12 +46,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>() where T : Component
 		{
-			return GetComponent(typeof(T)) as T;
-		}
-
-		public Component GetComponent(Type type)
-		{
-			return components.FirstOrDefault(type.IsInstanceOfType);
+			return components.OfType<T>().FirstOrDefault();
 		}
 
 		// "Hugo/UNT-CABECA" is a path from a root object; a bare name finds the object at any depth.
@@ -275,7 +270,6 @@ namespace UnityEngine
 
 	public enum TouchPhase
 	{
-		Began,
 		Moved,
 		Ended
 	}
